@@ -24,8 +24,7 @@ namespace XlDeviceAccess.Shared.DeviceCommands {
         }
 
         private void ExecuteDeviceCommandInternal(DeviceBrief device, TwinkleStatusLedCommand command) {
-            // Uses fixed arguments and ignores the given device.
-            XlWrapper.TwinkleStatusLedEx(0, 5);
+            XlWrapper.TwinkleStatusLedEx(device.ObjectId, 5);
         }
 
         public void ExecuteCommand(IXlCommand command) {

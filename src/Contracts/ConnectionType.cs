@@ -1,0 +1,6 @@
+namespace XlDeviceAccess.Contracts {
+    public enum ConnectionType {
+        Local,
+        Network
+    }
+}

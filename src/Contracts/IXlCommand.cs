@@ -1,0 +1,7 @@
+namespace XlDeviceAccess.Contracts {
+    /// <summary>
+    /// Any command the backend runs; general commands implement it directly.
+    /// </summary>
+    public interface IXlCommand {
+    }
+}
