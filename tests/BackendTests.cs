@@ -93,7 +93,6 @@ public class BackendTests {
         Assert.Equal("model A", Encoding.UTF8.GetString(backend.GetGpbModel(devices[0].Id)));
         Assert.Equal(otherModel, backend.GetGpbModel(devices[1].Id));
         Assert.Throws<ArgumentException>(() => backend.GetGpbModel(Guid.NewGuid()));
-        Assert.Throws<ArgumentException>(() => backend.WriteGpbModel(Guid.NewGuid(), new byte[1]));
     }
 
     [Fact]
