@@ -98,8 +98,9 @@ namespace VectorLightRPCNet {
         public IntPtr Ptr() => mData;
 
         public void PopFront(uint count) {
-            var rest = new byte[Size - Math.Min(count, Size)];
-            Native.Copy(mData + (int)(Size - rest.Length), rest, 0, rest.Length);
+            count = Math.Min(count, Size);
+            var rest = new byte[Size - count];
+            Native.Copy(mData + (int)count, rest, 0, rest.Length);
             Native.Copy(rest, 0, mData, rest.Length);
             Size = (uint)rest.Length;
         }
@@ -245,11 +246,10 @@ namespace VectorLightRPCNet {
         }
 
         public int DeactivateServant(ServantProxy servant) {
-            var name = mObjects.Keys.FirstOrDefault(n => mObjects[n].Adapter.Object() == servant.HandlePtr);
-            if (name == null) return VectorLightRPCWrapper.kObjectNotFound;
-            var adapter = mObjects[name].Adapter;
-            mObjects.Remove(name);
-            adapter.Delete();
+            var active = mObjects.FirstOrDefault(pair => pair.Value.Adapter.Object() == servant.HandlePtr);
+            if (active.Key == null) return VectorLightRPCWrapper.kObjectNotFound;
+            mObjects.Remove(active.Key);
+            active.Value.Adapter.Delete();
             return VectorLightRPCWrapper.kSuccess;
         }
 
