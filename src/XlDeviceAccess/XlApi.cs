@@ -355,7 +355,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)0);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 0);
         IntPtr requestPtr = transBuf.Ptr();
         // The pointer is moved past the header. Here it is unused because nothing follows, but it
         // keeps the same layout as the methods that take arguments.
@@ -396,7 +396,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)1);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 1);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
 
@@ -433,7 +433,7 @@ public class XlApiProxy: XlApi, IProxy {
         transBuf.SetSize(bytesToAllocate);
 
         // The method ID 2 must match the adapter's table slot for GetGpbModel.
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)2);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 2);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
         StringMarshaller.Marshal(ref requestPtr, param_deviceUid);
@@ -467,7 +467,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)3);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 3);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
         StringMarshaller.Marshal(ref requestPtr, param_deviceUid);
@@ -499,7 +499,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)4);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 4);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
 
@@ -532,7 +532,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)5);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 5);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
         UIntMarshaller.Marshal(ref requestPtr, param_index);
@@ -565,7 +565,7 @@ public class XlApiProxy: XlApi, IProxy {
         if (rv != VectorLightRPCWrapper.kSuccess) return rv;
         transBuf.SetSize(bytesToAllocate);
 
-        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, (UInt32)6);
+        mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 6);
         IntPtr requestPtr = transBuf.Ptr();
         Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
         StringMarshaller.Marshal(ref requestPtr, param_command);
@@ -648,7 +648,7 @@ public class Globals {
 
         // Each activation creates a new adapter with its own GCHandle on the servant. The ORB then
         // owns that adapter and releases it through Delete.
-        ObjectAdapter oa = (ObjectAdapter)(new XlApiObjectAdapter(servant));
+        ObjectAdapter oa = new XlApiObjectAdapter(servant);
 
         return orb.ActivateServant(objectName, oa);
     }
@@ -658,7 +658,7 @@ public class Globals {
             return VectorLightRPCWrapper.kParameterIsNull;
         }
 
-        return orb.DeactivateServant((ServantProxy)servant);
+        return orb.DeactivateServant(servant);
     }
 
     public static int CreateProxy(ORB orb, UInt32 h, string objectName, out XlApi proxy, out Version v) {
@@ -683,7 +683,7 @@ public class Globals {
             return rv;
         }
 
-        proxy = (XlApi)(new XlApiProxy(orb, h, info));
+        proxy = new XlApiProxy(orb, h, info);
         // The version reported by the server is passed back so XlApiMgr can reject a mismatch.
         // This function itself does not check it.
         v.MajorVersion = info.TypeMajorVersion;
