@@ -356,10 +356,6 @@ public class XlApiProxy: XlApi, IProxy {
         transBuf.SetSize(bytesToAllocate);
 
         mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 0);
-        IntPtr requestPtr = transBuf.Ptr();
-        // The pointer is moved past the header. Here it is unused because nothing follows, but it
-        // keeps the same layout as the methods that take arguments.
-        Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
 
         rv = mORB.SynchronousCall(mConnectionHandle);
         // Only a successful transport lets the reply be read. Otherwise rv carries the transport
@@ -397,8 +393,6 @@ public class XlApiProxy: XlApi, IProxy {
         transBuf.SetSize(bytesToAllocate);
 
         mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 1);
-        IntPtr requestPtr = transBuf.Ptr();
-        Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
 
         rv = mORB.SynchronousCall(mConnectionHandle);
         if (VectorLightRPCWrapper.CallSucceeded(rv)) {
@@ -500,8 +494,6 @@ public class XlApiProxy: XlApi, IProxy {
         transBuf.SetSize(bytesToAllocate);
 
         mORB.WriteMsgCallRequest(mConnectionHandle, transBuf, bytesToAllocate, mObjectId, mObjectUuid, 4);
-        IntPtr requestPtr = transBuf.Ptr();
-        Marshalling.Skip(ref requestPtr, mORB.GetMsgCallRequestSize(mConnectionHandle));
 
         rv = mORB.SynchronousCall(mConnectionHandle);
         if (VectorLightRPCWrapper.CallSucceeded(rv)) {
