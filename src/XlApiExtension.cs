@@ -21,7 +21,7 @@ namespace XlDeviceAccess.Shared {
         }
 
         public static T ConvertTo<T>(this XLDeviceDrvConfigInt deviceConfig) where T: DeviceInfo, new() {
-            var device = new T {
+            return new T {
                 Name = MarshalHelper.FromNullTerminatedCharArray(deviceConfig.name),
                 ArticleNumber = deviceConfig.articleNumber,
                 SerialNumber = deviceConfig.serialNumber,
@@ -32,7 +32,6 @@ namespace XlDeviceAccess.Shared {
                 DriverVersion = ConvertToVersion(deviceConfig.driverVersion),
                 ConnectionType = deviceConfig.connectionInfo >> 24 == 0 ? ConnectionType.Local : ConnectionType.Network,
             };
-            return device;
         }
 
         /// <summary>
@@ -42,8 +41,7 @@ namespace XlDeviceAccess.Shared {
         public static string GetObjectId(uint hwType, uint hwIndex) {
             var devType = (HardwareType)hwType;
             var objectName = devType.GetAttribute<HardwareName>()?.Name;
-            var objectId = $"/device:{objectName}/hwindex:{hwIndex}";
-            return objectId;
+            return $"/device:{objectName}/hwindex:{hwIndex}";
         }
 
         public static T ConvertTo<T>(this XLChannelDrvConfigInt channelConfig) where T: ChannelInfo, new(){
@@ -57,7 +55,7 @@ namespace XlDeviceAccess.Shared {
             }else {
                 supportedEthernetModes = new List<EthernetAccessMode>() { ethernetAccessMode};
             }
-            var channel = new T()
+            return new T()
             {
                 Name = MarshalHelper.FromNullTerminatedCharArray(channelConfig.trxName),
                 TransceiverHardwareRevision = channelConfig.trxHwRevision,
@@ -67,7 +65,6 @@ namespace XlDeviceAccess.Shared {
                 EthernetAccessMode = ethernetAccessMode,
                 SupportedEthernetAccessModes = supportedEthernetModes
             };
-            return channel;
         }
 
         /// <summary>
@@ -76,13 +73,12 @@ namespace XlDeviceAccess.Shared {
         /// </summary>
         private static Version ConvertToVersion(ulong longVersion) {
             uint version = Convert.ToUInt32(longVersion >> 32);
-            var driverVersion = new Version(
+            return new Version(
                 Convert.ToInt32(version >> 24),
                 Convert.ToInt32((version >> 16) & 0xff),
                 Convert.ToInt32(version & 0xffff),
                 0
                 );
-            return driverVersion;
         }
     }
 }
