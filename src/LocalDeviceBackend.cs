@@ -79,8 +79,8 @@ namespace XlDeviceAccess.Shared {
             var d = devices.devices.SingleOrDefault(c => c.hwType == hwType && c.hwIndex == hwIndex);
             // If no device matches, d is the struct default, so the slice starts at 0 with count 0
             // and the result is empty.
-            var channelInfos = devices.devices.Skip((int)d.remoteDeviceStartIndex).Take((int)d.remoteDeviceCount);
-            return DeviceInfos(channelInfos, channels.channels);
+            var connectedDevices = devices.devices.Skip((int)d.remoteDeviceStartIndex).Take((int)d.remoteDeviceCount);
+            return DeviceInfos(connectedDevices, channels.channels);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace XlDeviceAccess.Shared {
                 var ethernetChannel = channels.FirstOrDefault(c => (c.BusType & ETHERNET_BUS_TYPE) != 0);
 
                 device.EthernetAccessMode = ethernetChannel?.EthernetAccessMode ?? EthernetAccessMode.Undefined;
-                device.SupportedEthernetAccessModes = ethernetChannel?.SupportedEthernetAccessModes ?? new List<EthernetAccessMode>(); ;
+                device.SupportedEthernetAccessModes = ethernetChannel?.SupportedEthernetAccessModes ?? new List<EthernetAccessMode>();
                 yield return device;
             }
         }
