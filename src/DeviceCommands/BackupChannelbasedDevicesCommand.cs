@@ -6,8 +6,5 @@ namespace XlDeviceAccess.Shared.DeviceCommands {
     /// </summary>
     public class BackupChannelbasedDevicesCommand: IXlCommand
     {
-        public BackupChannelbasedDevicesCommand()
-        {
-        }
     }
 }
